@@ -122,7 +122,7 @@ namespace WeaponHolsterOverhaul
         }
 
         private void OnDestroy() {
-            Harmony.UnpatchID(modGUID);
+            new Harmony(modGUID).UnpatchAll(modGUID);
             WHOHelper.OnDeactivate();
         }
     }

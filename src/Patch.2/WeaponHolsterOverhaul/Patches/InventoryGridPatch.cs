@@ -10,17 +10,17 @@ namespace WeaponHolsterOverhaul.Patches
         public static void InventoryGridUpdateGui_Postfix(InventoryGrid __instance, Inventory ___m_inventory)
         {
             var player = Player.m_localPlayer;
-            if (Plugin.setInventoryGrid || ___m_inventory != player?.GetInventory()) return;
+            if (WHOPlugin.setInventoryGrid || ___m_inventory != player?.GetInventory()) return;
 
-            Plugin.inventoryGrid = __instance;
-            Plugin.setInventoryGrid = true;
+            WHOPlugin.inventoryGrid = __instance;
+            WHOPlugin.setInventoryGrid = true;
 
-            var uiInputHandlers = Plugin.inventoryGrid.m_gridRoot.GetComponentsInChildren<UIInputHandler>();
+            var uiInputHandlers = WHOPlugin.inventoryGrid.m_gridRoot.GetComponentsInChildren<UIInputHandler>();
 
             foreach (var p in uiInputHandlers)
             {
-                p.m_onPointerEnter += Utils.Helper.OnPointerEnter;
-                p.m_onPointerExit += Utils.Helper.OnPointerExit;
+                p.m_onPointerEnter += WHO.Utils.WHOHelper.OnPointerEnter;
+                p.m_onPointerExit += WHO.Utils.WHOHelper.OnPointerExit;
             }
         }
     }

@@ -14,7 +14,7 @@ namespace WeaponHolsterOverhaul.Patches
 
             if (__instance == null) return;
 
-            Utils.Helper.OnAction();
+            WHO.Utils.WHOHelper.OnAction();
         }
     }
 }
