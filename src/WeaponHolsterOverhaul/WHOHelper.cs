@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using HarmonyLib;
@@ -85,7 +86,7 @@ internal static class WHOHelper {
 
         string load = p.GetString("WeaponSheath");
         if (!string.IsNullOrEmpty(load)) {
-            var savedHolsters = load.Split(':');
+            var savedHolsters = load.Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
 
             foreach (var save in savedHolsters) {
                 var holster = WeaponHolster.LoadFromArray(save);
@@ -192,6 +193,7 @@ internal static class WHOHelper {
         weaponHolster.invPosX = holsterWeapon.m_gridPos.x;
         weaponHolster.invPosY = holsterWeapon.m_gridPos.y;
         weaponHolster.invSlot = slot;
+        weaponHolster.invRemove = false;
 
         StoreSheathedWeapon();
 

@@ -15,5 +15,23 @@ namespace WeaponHolsterOverhaul.WHO.Patches
             }
             return !__instance.IsItemEquiped(itemAt) || !itemAt.IsWeapon() && itemAt.IsWeapon();
         }
+        [HarmonyPatch(typeof(Player), nameof(Player.OnSpawned))]
+        [HarmonyPostfix]
+        public static void PlayerOnSpawned_Postfix(Player __instance)
+        {
+            if (__instance == Player.m_localPlayer)
+            {
+                WHOPlugin.OnCharacterRemove?.Invoke();
+            }
+        }
+        [HarmonyPatch(typeof(Player), nameof(Player.OnDestroy))]
+        [HarmonyPrefix]
+        public static void PlayerOnDestroy_Prefix(Player __instance)
+        {
+            if (__instance == Player.m_localPlayer)
+            {
+                WHOPlugin.OnCharacterDeactivate?.Invoke();
+            }
+        }
     }
 }
