@@ -6,7 +6,6 @@ using System.IO;
 using BepInEx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using WeaponHolsterOverhaul;
 using Xunit;
 using ItemType = ItemDrop.ItemData.ItemType;
 using Object = UnityEngine.Object;
