@@ -121,6 +121,13 @@ public class HolsterTests : Host {
         m_player.m_groundContact = false;
         m_player.HideHandItems();
         AssertShown("", "", "Bronze axe", "");
+        m_player.UseHotbarItem(1);
+        m_player.UseHotbarItem(2);
+        var skeleton = new GameObject("Skeleton").AddComponent<Humanoid>();
+        var club = new ItemDrop.ItemData();
+        club.m_shared.m_itemType = ItemType.OneHandedWeapon;
+        skeleton.EquipItem(club);
+        Assert.Same(club, skeleton.GetRightItem());
     }
 
     [Fact]

@@ -32,6 +32,10 @@ public class PairTests : Host {
         Assert.Equal("Wood shield is no longer paired.", LastMessage);
         m_player.UseHotbarItem(1);
         AssertShown("Iron sword", "", "", "");
+        m_player.EquipItem(m_torch);
+        m_player.UnequipItem(m_sword);
+        m_player.UseHotbarItem(1);
+        AssertShown("Iron sword", "Torch", "", "");
     }
 
     [Fact]
@@ -67,5 +71,7 @@ public class PairTests : Host {
         m_player.GetInventory().AddItem(m_shield, 5, 2);
         Assert.Equal("Iron sword to Wood shield pairing remove.", LastMessage);
         Assert.Equal("", m_player.m_knownTexts["WeaponSheath"]);
+        m_player.UseHotbarItem(1);
+        AssertShown("Iron sword", "", "", "");
     }
 }

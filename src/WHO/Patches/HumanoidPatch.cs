@@ -111,13 +111,17 @@ namespace WeaponHolsterOverhaul.WHO.Patches
             }
             public static void Postfix(Humanoid __instance, ItemDrop.ItemData item, ref ItemDrop.ItemData ___m_hiddenRightItem, ref ItemDrop.ItemData ___m_hiddenLeftItem)
             {
+                if (__instance is not Player)
+                {
+                    return;
+                }
                 if (WHOPlugin.weaponSwitch && !WHOPlugin.switching)
                 {
                     __instance.HideHandItems();
                     return;
                 }
                 Player localPlayer = Player.m_localPlayer;
-                if (WHOPlugin.weaponHolsters.TryGetValue(item, out WeaponHolster holster))
+                if (WHOPlugin.weaponHolsters.TryGetValue(item, out WeaponHolster holster) && !holster.invRemove)
                 {
                     ItemDrop.ItemData weapon = holster.sheathedWeapon;
                     if (weapon != localPlayer.GetLeftItem())
