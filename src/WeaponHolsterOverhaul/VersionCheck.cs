@@ -64,7 +64,7 @@ internal class VersionCheck {
             } else {
                 if (!ZNet.instance.IsServer())
                 {
-                    WHOPlugin.WHOLogger.LogInfo($"Received same version from server!");
+                    WHOPlugin.WHOLogger.LogInfo("Received same version from server!");
                 }
                 else
                 {

@@ -52,9 +52,9 @@ internal static class WHOHelper {
     
     public static void OnDeactivate() {
         if (WHOPlugin.inventoryGrid != null && WHOPlugin.inventoryGrid.m_gridRoot != null) {
-            UIInputHandler[] componentsInChildren = WHOPlugin.inventoryGrid.m_gridRoot.GetComponentsInChildren<UIInputHandler>();
-            if (componentsInChildren is not null) {
-                foreach (UIInputHandler uiInputHandler in componentsInChildren) {
+            UIInputHandler[] uiInputHandlers = WHOPlugin.inventoryGrid.m_gridRoot.GetComponentsInChildren<UIInputHandler>();
+            if (uiInputHandlers is not null) {
+                foreach (UIInputHandler uiInputHandler in uiInputHandlers) {
                     uiInputHandler.m_onPointerEnter -= OnPointerEnter;
                     uiInputHandler.m_onPointerExit -= OnPointerExit;
                 }
@@ -106,9 +106,9 @@ internal static class WHOHelper {
         Player localPlayer = Player.m_localPlayer;
         Inventory inventory = localPlayer?.GetInventory();
         if (inventory == null) return;
-        bool flag = false;
+        bool pairRemoved = false;
         foreach (var weaponHolster in
-                 from weaponHolster in WHOPlugin.weaponHolsters.Select(weaponHolster => weaponHolster.Value)
+                 from weaponHolster in WHOPlugin.weaponHolsters.Values
                  where !weaponHolster.invRemove
                  where (weaponHolster.triggerWeapon == null || weaponHolster.sheathedWeapon == null || inventory.GetItemAt(weaponHolster.invSlot - 1, 0) != weaponHolster.triggerWeapon) || (inventory.GetItemAt(weaponHolster.invPosX, weaponHolster.invPosY) != weaponHolster.sheathedWeapon)
                  select weaponHolster) {
@@ -116,10 +116,10 @@ internal static class WHOHelper {
                 localPlayer.Message(MessageHud.MessageType.Center, "<size=28><color=red>" + weaponHolster.triggerWeapon.m_shared.m_name + "</color> to <color=red>" + weaponHolster.sheathedWeapon.m_shared.m_name + "</color> pairing remove.</size>");
             }
             weaponHolster.invRemove = true;
-            flag = true;
+            pairRemoved = true;
         }
 
-        if (flag)
+        if (pairRemoved)
             StoreSheathedWeapon();
     }
 
@@ -146,7 +146,7 @@ internal static class WHOHelper {
     public static void StoreSheathedWeapon()
     {
         var player = Player.m_localPlayer;
-        SetString(player, "WeaponSheath", WHOPlugin.weaponHolsters.Values.ToList().ToConstructString().TrimEnd(':'));
+        SetString(player, "WeaponSheath", WHOPlugin.weaponHolsters.Values.ToConstructString().TrimEnd(':'));
     }
 
     public static bool IsTwoHanded(ItemDrop.ItemData item)

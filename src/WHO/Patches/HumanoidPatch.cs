@@ -144,8 +144,7 @@ namespace WeaponHolsterOverhaul.WHO.Patches
                     ___m_hiddenRightItem = WHOPlugin.rightHolster;
                     if (localPlayer != null)
                     {
-                        VisEquipment visEquipment = localPlayer.m_visEquipment;
-                        localPlayer.SetupVisEquipment(visEquipment, false);
+                        localPlayer.SetupVisEquipment(localPlayer.m_visEquipment, false);
                     }
                 }
                 if (!WHOPlugin.weaponHolstered)
@@ -209,8 +208,7 @@ namespace WeaponHolsterOverhaul.WHO.Patches
                     return;
                 }
                 Player localPlayer = Player.m_localPlayer;
-                VisEquipment ve = localPlayer.m_visEquipment;
-                localPlayer.SetupVisEquipment(ve, false);
+                localPlayer.SetupVisEquipment(localPlayer.m_visEquipment, false);
             }
         }
     }
